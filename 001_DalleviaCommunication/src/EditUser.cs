@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+
+namespace Dallevia.Communication
+{
+    public class EditUser : RemoteObject
+    {
+        public override void Sync()
+        {
+            base.Sync();
+        }
+    }
+}

@@ -1,0 +1,42 @@
+using System.IO;
+using System.Reflection;
+
+namespace Dallevia.IO
+{
+    public class Path
+    {
+        #region CurrentDirectory
+
+        static string _CurrentDirectory;
+
+        public static string CurrentDirectory
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(_CurrentDirectory))
+                {
+                    _CurrentDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                }
+                return _CurrentDirectory;
+            }
+        }
+
+        #endregion
+
+        #region Combine
+
+        public static string Combine(params string[] Path)
+        {
+            if (Path == null) return string.Empty;
+
+            string res = string.Empty;
+            foreach (string p in Path)
+            {
+                res = System.IO.Path.Combine(res, p);
+            }
+            return res;
+        }
+
+        #endregion
+    }
+}
