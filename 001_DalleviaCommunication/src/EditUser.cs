@@ -8,5 +8,10 @@ namespace Dallevia.Communication
         {
             base.Sync();
         }
+
+        public override bool IsConsistent
+        {
+            get { return true; }
+        }
     }
 }

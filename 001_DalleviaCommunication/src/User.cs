@@ -33,6 +33,11 @@ namespace Dallevia.Communication
             base.Desync();
         }
 
+        public override bool IsConsistent
+        {
+            get { return Email.Length > 0 && Password.Length > 0; }
+        }
+
         #region Properties
 
         public bool IsLogged

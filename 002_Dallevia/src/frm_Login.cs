@@ -247,7 +247,7 @@ namespace Dallevia
                 Criptography.Store(tbEmail.Text, tbPassword.Text, chRememberPassword.Checked);
                 if (Session.Current.CurrentVersion < Session.Current.LatestVersion)
                 {
-                    switch (MessageBox.Show(String.Format("Dallevia {0} is available for download. Do you wish to update your version now?", Session.Current.LatestVersion), "New update",
+                    switch (MessageBox.Show(string.Format("Dallevia {0} is available for download. Do you wish to update your version now?", Session.Current.LatestVersion), "New update",
                         MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1))
                     {
                         case DialogResult.Yes:

@@ -3,6 +3,7 @@ namespace Dallevia
   public enum ErrorCode
   {
     UnknownError = 0,
+    DataValidationError = 100,
     InvalidEmailOrPassword = 101,
     PasswordTooShort = 102,
     EmailTooShort = 103,
@@ -29,7 +30,8 @@ namespace Dallevia
     ReviewTextTooLong = 603,
     ReviewTextTooShort = 603,
     InvalidRating = 604,
-    RatingNotPositive = 605
+    RatingNotPositive = 605,
+    INVALID_DOWNLOAD_URL = 701
   }
 
 

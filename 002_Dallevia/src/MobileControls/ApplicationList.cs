@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Threading;
+using Dallevia.Communication;
 using Dallevia.Communication.Ads;
 
 namespace Dallevia.MobileControls

@@ -15,7 +15,7 @@ namespace Dallevia.IO
             {
                 if (string.IsNullOrEmpty(_CurrentDirectory))
                 {
-                    _CurrentDirectory = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                    _CurrentDirectory = System.IO.Path.GetDirectoryName(new System.Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 }
                 return _CurrentDirectory;
             }
