@@ -257,7 +257,7 @@ namespace Dallevia.Communication
 
             WebService.Request.Parameters.Add("auth-token", Session.Current.AuthorizationToken);
             WebService.Request.Parameters.Add("unique_name", UniqueName);
-            WebService.Request.Send("http://store.example/users/api/software_details/");
+            WebService.Request.Send(Constants.RequestURLs.ApplicationDetails);
 
             ParseData(WebService.Request.Result as ApplicationDetailsData);
         }
@@ -334,7 +334,7 @@ namespace Dallevia.Communication
             WebService.Request.Method = RequestMethod.POST;
             WebService.Request.Parameters.Add("auth-token", Session.Current.AuthorizationToken);
             WebService.Request.Parameters.Add("unique_name", UniqueName);
-            WebService.Request.Send((Installed ? "http://store.example/users/api/install/" : "http://store.example/users/api/uninstall/"));
+            WebService.Request.Send((Installed ? Constants.RequestURLs.MarkAsInstalled : Constants.RequestURLs.MarkAsUninstalled));
             
         }
 

@@ -109,7 +109,7 @@ namespace Dallevia.Communication
             WebService.Request.Parameters.Add("auth-token", Session.Current.AuthorizationToken);
             WebService.Request.Parameters.Add("unique_name", UniqueName);
             WebService.Request.Parameters.Add("page", Page.ToString());
-            WebService.Request.Send("http://store.example/users/api/software_reviews/");
+            WebService.Request.Send(Constants.RequestURLs.ApplicationReviews);
 
             this.ParseData(WebService.Request.Result as ReviewsListData);
         }
@@ -198,7 +198,7 @@ namespace Dallevia.Communication
             WebService.Request.Parameters.Add("rating", Rating.ToString());
             WebService.Request.Parameters.Add("post", Post);
             WebService.Request.Method = RequestMethod.POST;
-            WebService.Request.Send("http://store.example/users/api/post_review/");
+            WebService.Request.Send(Constants.RequestURLs.PostReview);
         }
 
         #endregion

@@ -31,7 +31,7 @@ namespace Dallevia.Communication
             WebService.Request.Parameters.Add("auth-token", Session.Current.AuthorizationToken);
             WebService.Request.Parameters.Add("page", Page.ToString());
             WebService.Request.Parameters.Add("filter[tags]", _CategoryName);
-            WebService.Request.Send("https://market.example/users/api/software/");
+            WebService.Request.Send(Constants.RequestURLs.BrowseApplications);
             ParseData(WebService.Request.Result as ApplicationsListData);
         }
     }

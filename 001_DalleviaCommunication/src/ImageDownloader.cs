@@ -48,7 +48,7 @@ namespace Dallevia.Communication
                 request.Parameters.Add("unique_name", UniqueName);
                 request.Parameters.Add("x", Size.Width.ToString());
                 request.Parameters.Add("y", Size.Height.ToString());
-                request.Send("http://store.example/users/api/image/", true);
+                request.Send(Constants.RequestURLs.ApplicationImage, true);
                 using (MemoryStream m = new MemoryStream(request.Result as byte[]))
                 {
                     using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(m))

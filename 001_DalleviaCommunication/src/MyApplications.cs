@@ -14,7 +14,7 @@ namespace Dallevia.Communication
             }
             WebService.Request.Parameters.Add("auth-token", Session.Current.AuthorizationToken);
             WebService.Request.Parameters.Add("page", Page.ToString());
-            WebService.Request.Send("http://store.example/users/api/my_software/");
+            WebService.Request.Send(Constants.RequestURLs.MyApplications);
             this.ParseData(WebService.Request.Result as Data.ApplicationsListData);
         }
     }

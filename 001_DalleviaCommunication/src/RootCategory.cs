@@ -61,7 +61,7 @@ namespace Dallevia.Communication
             }
             
             WebService.Request.Parameters.Add("auth-token", Session.Current.AuthorizationToken); 
-            WebService.Request.Send("http://store.example/users/api/categories/");
+            WebService.Request.Send(Constants.RequestURLs.Categories);
             
             ParseData(WebService.Request.Result as CategoryInfoData[]);
         }

@@ -36,12 +36,12 @@ namespace Dallevia.Communication
 
             if(string.IsNullOrEmpty(this._SearchString))
             {
-                WebService.Request.Send("http://store.example/users/api/my_software/");
+                WebService.Request.Send(Constants.RequestURLs.MyApplications);
             }
             else
             {
                 WebService.Request.Parameters.Add("search", this._SearchString);
-                WebService.Request.Send("http://store.example/users/api/search/");
+                WebService.Request.Send(Constants.RequestURLs.Search);
             }
 
             ParseData(WebService.Request.Result as ApplicationsListData);

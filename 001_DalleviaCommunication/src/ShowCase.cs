@@ -106,17 +106,17 @@ namespace Dallevia.Communication
                 case ShowCaseItemType.Featured:
                     WebService.Request.Parameters.Add("filter[featured]", "1");
                     WebService.Request.Parameters.Add("order_by[update_date]", "desc");
-                    WebService.Request.Send("http://store.example/users/api/software/");
+                    WebService.Request.Send(Constants.RequestURLs.ShowCase);
                     break;
 
                 case ShowCaseItemType.MostPopular:
                     WebService.Request.Parameters.Add("order_by[favs]", "desc");
-                    WebService.Request.Send("http://store.example/users/api/software/");
+                    WebService.Request.Send(Constants.RequestURLs.ShowCase);
                     break;
 
                 case ShowCaseItemType.WhatsNew:
                     WebService.Request.Parameters.Add("order_by[update_date]", "desc");
-                    WebService.Request.Send("http://store.example/users/api/software/");
+                    WebService.Request.Send(Constants.RequestURLs.ShowCase);
                     break;
             }
 

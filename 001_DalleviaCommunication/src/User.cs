@@ -95,7 +95,7 @@ namespace Dallevia.Communication
             {
                 WebService.Request.Method = RequestMethod.POST;
                 WebService.Request.Headers.Add("auth-token", Session.Current.AuthorizationToken);               
-                WebService.Request.Send("https://market.example/users/api/logout/");
+                WebService.Request.Send(Constants.RequestURLs.Logout);
             }
 
             Session.Current.Desync();       
@@ -121,7 +121,7 @@ namespace Dallevia.Communication
             WebService.Request.Parameters.Add("password", Password);
             WebService.Request.Parameters.Add("name", Nickname);
             WebService.Request.Parameters.Add("device_oem", Dallevia.IO.Device.OemInfo);
-            WebService.Request.Send("https://market.example/users/api/registration/");
+            WebService.Request.Send(Constants.RequestURLs.Registration);
 
             Session.Current.AuthorizationToken = WebService.Request.Result as string;
             Session.Current.User.Email = Email;
@@ -145,7 +145,7 @@ namespace Dallevia.Communication
             WebService.Request.Method = RequestMethod.POST;
             WebService.Request.Parameters.Add("email", Email);
             WebService.Request.Parameters.Add("password", Password);
-            WebService.Request.Send("https://market.example/users/api/login/");
+            WebService.Request.Send(Constants.RequestURLs.Login);
 
             string[] loginData = WebService.Request.Result as string[];
             Session.Current.AuthorizationToken = loginData[0];
@@ -170,7 +170,7 @@ namespace Dallevia.Communication
             
             WebService.Request.Method = RequestMethod.POST;
             WebService.Request.Parameters.Add("email", Email);
-            WebService.Request.Send("https://market.example/users/api/lostpassword/");
+            WebService.Request.Send(Constants.RequestURLs.LostPassword);
         }
 
         public void Change(string NewEmail, string NewPassword, string NewNickname)
@@ -194,7 +194,7 @@ namespace Dallevia.Communication
             WebService.Request.Parameters.Add("new_email", NewEmail);
             WebService.Request.Parameters.Add("new_password", NewPassword);
             WebService.Request.Parameters.Add("new_name", NewNickname);
-            WebService.Request.Send("https://market.example/users/api/edituser/");
+            WebService.Request.Send(Constants.RequestURLs.EditUser);
 
             Email = NewEmail;
             Nickname = NewNickname;

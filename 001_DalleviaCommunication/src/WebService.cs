@@ -736,11 +736,21 @@ namespace Dallevia.Communication
             }
             catch (InvalidAuthorizationException)
             {
+                // Logging in again sends requests of its own, which clear the parameters and method
+                Dictionary<string, string> parameters = new Dictionary<string, string>(Parameters);
+                RequestMethod method = Method;
                 if (Session.Current.User.Relogin())
                 {
-                    Parameters.Add("auth-token", Session.Current.AuthorizationToken);
+                    foreach (KeyValuePair<string, string> parameter in parameters)
+                        Parameters[parameter.Key] = parameter.Value;
+                    Parameters["auth-token"] = Session.Current.AuthorizationToken;
+                    Method = method;
                     Send(Url, BinaryResponse);
                 }
+            }
+            catch (InvalidRequestException)
+            {
+                throw;
             }
             catch (Exception)
             {
