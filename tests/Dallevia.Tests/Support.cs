@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -105,6 +106,17 @@ namespace Dallevia.Tests
         public static void Click(Control Control)
         {
             Call(Control, "OnClick", EventArgs.Empty);
+        }
+
+        public static System.Collections.Generic.IEnumerable<T> All<T>(Control Root) where T : Control
+        {
+            foreach (Control control in Root.Controls)
+            {
+                if (control is T)
+                    yield return (T)control;
+                foreach (T child in All<T>(control))
+                    yield return child;
+            }
         }
 
         public static T Find<T>(Control Root, string Name) where T : Control
@@ -260,6 +272,43 @@ namespace Dallevia.Tests
             Find<TextBox>("tbPassword").Text = Password;
             Find<Checkbox>("chRememberPassword").Checked = Remember;
             Ui.Click(Find<Button>("btnLogin"));
+        }
+    }
+}
+
+namespace Dallevia.Tests
+{
+    /// <summary>
+    /// The rows of the program's lists, and clicks on them with the keys the user presses.
+    /// </summary>
+    internal static class Lists
+    {
+        public static System.Collections.Generic.List<object> Items(SmoothListBox List)
+        {
+            return (System.Collections.Generic.List<object>)Ui.Field(typeof(SmoothListBox), List, "_Items");
+        }
+
+        public static System.Collections.Generic.List<string> Titles(ApplicationList List)
+        {
+            return Items(List).OfType<ApplicationListItem>().Where(i => i.Type == ItemType.Application).Select(i => i.Title).ToList();
+        }
+
+        /// <summary>
+        /// Moves the focus to the row at Index with Up and Down, then presses Enter.
+        /// </summary>
+        public static void Press(SmoothListBox List, int Index)
+        {
+            int focused = (int)Ui.Field(typeof(SmoothListBox), List, "_FocusedItem");
+            for (; focused < Index; focused++)
+                List.DoKeyDown(new KeyEventArgs(Keys.Down));
+            for (; focused > Index; focused--)
+                List.DoKeyDown(new KeyEventArgs(Keys.Up));
+            List.DoKeyDown(new KeyEventArgs(Keys.Enter));
+        }
+
+        public static int IndexOf(SmoothListBox List, Func<SmoothListItem, bool> Match)
+        {
+            return Items(List).Cast<SmoothListItem>().ToList().FindIndex(i => Match(i));
         }
     }
 }
