@@ -216,6 +216,8 @@ namespace Dallevia.Tests
         {
             Market.Start();
             File.Delete(StoreFile);
+            if (Directory.Exists(MainForm.CacheFolder))
+                Directory.Delete(MainForm.CacheFolder, true);
             Ui.Messages.Clear();
             Ui.NextAnswer = DialogResult.OK;
         }
