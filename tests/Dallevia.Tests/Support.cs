@@ -215,6 +215,8 @@ namespace Dallevia.Tests
         protected ProgramTest()
         {
             Market.Start();
+            // The program ends after closing for an update; the tests go on in the same process.
+            typeof(MainForm).GetField("_AutoUpdate", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             File.Delete(StoreFile);
             if (Directory.Exists(MainForm.CacheFolder))
                 Directory.Delete(MainForm.CacheFolder, true);
