@@ -167,7 +167,12 @@ namespace Dallevia.Tests
                 Assert.Equal(Session.Current.MyApps.Items.Select(a => a.UniqueName), items.Select(i => i.UniqueName));
                 Assert.Equal(new[] { "abc_notes", "pocket_chess" }, Session.Current.MyApps.Items.Where(a => a.NewUpdate).Select(a => a.UniqueName).OrderBy(n => n));
                 Assert.Equal(2, Session.Current.NewUpdates);
-                Assert.True(Ui.All<CloseButton>(Current).Single().Visible);
+                CloseButton close = Ui.All<CloseButton>(Current).Single();
+                Assert.True(close.Visible);
+
+                Ui.Call(close, "OnMouseDown", new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 1, 1, 0));
+                Ui.Pump(100);
+                Assert.True(Form.IsDisposed);
             });
         }
 

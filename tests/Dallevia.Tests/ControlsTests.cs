@@ -9,7 +9,7 @@ using Xunit;
 namespace Dallevia.Tests
 {
     /// <summary>
-    /// Rules of the base controls that every screen rests on.
+    /// Rules of the base controls that every screen rests on, and the helpers.
     /// </summary>
     public class ControlsTests
     {
@@ -39,6 +39,23 @@ namespace Dallevia.Tests
                 Assert.Same(rows[2], clicked);
                 list.Dispose();
             });
+        }
+
+        [Fact]
+        public void Helpers_time_save_files_and_cut_text()
+        {
+            long start = Dallevia.Diagnostincs.Performance.HighPrecisionTimer.Start();
+            System.Threading.Thread.Sleep(50);
+            Assert.InRange(Dallevia.Diagnostincs.Performance.HighPrecisionTimer.Stop(start), 40e6, 5e9);
+
+            string file = System.IO.Path.GetTempFileName();
+            Assert.True(Dallevia.IO.File.SaveToFile("text", file));
+            Assert.Equal("text", System.IO.File.ReadAllText(file));
+            Assert.False(Dallevia.IO.File.SaveToFile("", file));
+
+            Assert.Equal(new[] { "a", "b" }, Dallevia.IO.String.Substrings("<p>a</p><p> </p><p>b</p>", "<p>", "</p>"));
+            Assert.Equal("", Dallevia.IO.String.Substring("<p>a", "<p>", "</p>"));
+            Assert.Matches("^[0-9A-F]+-[0-9A-F]+$", Dallevia.IO.Device.UID);
         }
 
         [Fact]

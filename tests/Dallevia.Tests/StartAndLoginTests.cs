@@ -31,6 +31,25 @@ namespace Dallevia.Tests
             });
         }
 
+        [Fact]
+        public void Typing_fills_a_field_and_the_soft_keyboard_shows_while_it_has_the_focus()
+        {
+            Ui.Run(() =>
+            {
+                Start();
+                TextBox password = Find<TextBox>("tbPassword");
+
+                Ui.Call(password, "OnGotFocus", System.EventArgs.Empty);
+                Assert.True(InputPanel.Visible);
+                foreach (char key in "pw1\b2")
+                    Ui.Call(password, "OnKeyPress", new KeyPressEventArgs(key));
+                Assert.Equal("pw2", password.Text);
+
+                Ui.Call(password, "OnLostFocus", System.EventArgs.Empty);
+                Assert.False(InputPanel.Visible);
+            });
+        }
+
         [Theory]
         [InlineData("demo", "demo1234")]
         [InlineData("demo@example.com", "abc")]
