@@ -146,8 +146,16 @@ namespace Dallevia.MobileControls
 
         private void Loaded()
         {
-            if (!IsDisposed)
-                OnLoaded();
+            if (IsDisposed)
+                return;
+
+            // Keys reach the main form only while something in it has the focus, which went away
+            // with the frame that was left.
+            Form form = FindForm();
+            if (form != null && !form.ContainsFocus)
+                form.Focus();
+
+            OnLoaded();
         }
 
         #endregion
