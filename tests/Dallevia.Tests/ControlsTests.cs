@@ -41,6 +41,19 @@ namespace Dallevia.Tests
             });
         }
 
+        [Theory]
+        [InlineData("http://mirror.example.net/cab/app.cab", "app.cab")]
+        [InlineData("http://files.example/cab/app.cab", null)]
+        [InlineData("http://mirror.example.net/cab/app.zip", null)]
+        [InlineData("http://mirror.example.net/.cab", null)]
+        public void The_downloader_takes_cab_links_of_plain_http_hosts_only(string Url, string File)
+        {
+            string name = (string)typeof(MainForm).Assembly.GetType("Dallevia.MobileControls.ApplicationDownloader")
+                .GetMethod("FileNameFromUrl").Invoke(null, new object[] { Url });
+
+            Assert.Equal(File == null ? "" : System.IO.Path.Combine(MainForm.CacheFolder, File), name);
+        }
+
         [Fact]
         public void Helpers_time_save_files_and_cut_text()
         {

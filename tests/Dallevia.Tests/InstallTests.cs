@@ -124,9 +124,9 @@ namespace Dallevia.Tests
         }
 
         [Fact]
-        public void A_failed_update_download_says_so_and_back_returns_to_login()
+        public void A_short_update_download_fails_and_back_returns_to_login()
         {
-            using (Market.Other(Market.Port + 7, "--market-version", "2.0", "--market-link", "http://mirror.example.net/missing"))
+            using (Market.Other(Market.Port + 7, "--market-version", "2.0", "--market-link", "http://ad.qwapi.com/track"))
                 Ui.Run(() =>
                 {
                     Start();
@@ -134,6 +134,8 @@ namespace Dallevia.Tests
                     LogIn();
                     WaitFor<frm_AutoUpdate>();
                     Assert.True(Ui.Until(() => Find<Label>("lblDownload").Text.StartsWith("Download failed!")));
+
+                    Assert.False(File.Exists(Path.Combine(MainForm.CacheFolder, "setup.cab")));
 
                     Ui.Click(Find<Button>("btnNextStep"));
                     WaitFor<frm_Login>();
