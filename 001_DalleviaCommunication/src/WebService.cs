@@ -736,7 +736,7 @@ namespace Dallevia.Communication
             }
             catch (InvalidAuthorizationException)
             {
-                // Logging in again sends requests of its own, which clear the parameters and method
+                // Logging in again sends requests of its own, which clear the parameters and method.
                 Dictionary<string, string> parameters = new Dictionary<string, string>(Parameters);
                 RequestMethod method = Method;
                 if (Session.Current.User.Relogin())
