@@ -34,6 +34,8 @@ namespace Dallevia.Tests
                 Assert.Equal(10, whatsNew.Count);
                 Assert.Equal(ItemType.Ad, ((SmoothListItem)Lists.Items(list)[0]).Type);
                 Assert.Equal(ItemType.NextPageLink, ((SmoothListItem)Lists.Items(list).Last()).Type);
+                Assert.True(Ui.Until(() => Lists.Items(list).OfType<ApplicationListItem>().Where(i => i.Type == ItemType.Application)
+                    .All(i => (bool)Ui.Field(typeof(ApplicationListItem), i, "_HasImage"))), "every row shows its icon");
 
                 Ui.Click(Find<Button>("btnPopular"));
                 Ui.Pump(200);
