@@ -46,6 +46,8 @@ namespace Dallevia.Tests
                     Start();
                     LogIn();
                     WaitFor<frm_ShowCase>();
+                    Assert.True(Ui.Until(() => Lists.Items(Find<ApplicationList>("lbApplications")).Cast<ApplicationListItem>()
+                        .Where(i => i.Type == ItemType.Ad).All(a => a.Title != null)), "the list got Dallevia's banners");
                     frm_AppReviews.LoadFrame("abc_notes", "ABC Notes", 4);
                     WaitFor<frm_AppReviews>();
                     ReviewsListItem ad = Lists.Items(Find<ReviewsList>("lbReviewsList")).Cast<ReviewsListItem>().First();
