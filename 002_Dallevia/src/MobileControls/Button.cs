@@ -106,20 +106,6 @@ namespace Dallevia.MobileControls
                 OnClick(EventArgs.Empty);
         }
 
-        protected override void OnGotFocus(EventArgs e)
-        {
-            Repaint();
-            Invalidate();
-            base.OnGotFocus(e);
-        }
-
-        protected override void OnLostFocus(EventArgs e)
-        {
-            Repaint();
-            Invalidate();
-            base.OnLostFocus(e);
-        }
-
         protected override void ReleaseManagedResources()
         {
             Utils.DisposeObject(_Format);

@@ -79,20 +79,6 @@ namespace Dallevia.MobileControls
             base.OnKeyUp(e);
         }
 
-        protected override void OnGotFocus(EventArgs e)
-        {
-            Repaint();
-            Invalidate();
-            base.OnGotFocus(e);
-        }
-
-        protected override void OnLostFocus(EventArgs e)
-        {
-            Repaint();
-            Invalidate();
-            base.OnLostFocus(e);
-        }
-
         protected override void ReleaseManagedResources()
         {
             Image = null;

@@ -94,16 +94,12 @@ namespace Dallevia.MobileControls
         protected override void OnGotFocus(EventArgs e)
         {
             InputPanel.Visible = true;
-            Repaint();
-            Invalidate();
             base.OnGotFocus(e);
         }
 
         protected override void OnLostFocus(EventArgs e)
         {
             InputPanel.Visible = false;
-            Repaint();
-            Invalidate();
             base.OnLostFocus(e);
         }
 
