@@ -199,6 +199,7 @@ namespace Dallevia.Communication
             set
             {
                 this._Installed = value;
+                this._InstalledVersion = value ? this._Version : null;
                 this.Mark(this._Installed);
                 Session.Current.MyApps.Desync();
             }

@@ -81,6 +81,10 @@ namespace Dallevia.Tests
                     ApplicationDetails details = new ApplicationDetails("abc_notes");
                     details.Sync();
                     Assert.True(details.Installed && details.IsLatestVersion);
+
+                    Ui.Click(button);
+                    Assert.Equal("Download", button.Text);
+                    Assert.Equal(1, Session.Current.NewUpdates);
                 });
         }
 
