@@ -754,6 +754,7 @@ namespace Dallevia.Communication
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {

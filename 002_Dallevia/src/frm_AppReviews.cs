@@ -135,7 +135,7 @@ namespace Dallevia
         {
             pnlTop.Text = _Title;
 
-            LoadData();
+            LoadData(_Page);
 
             base.OnLoaded();
         }

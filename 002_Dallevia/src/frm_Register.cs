@@ -201,9 +201,8 @@ namespace Dallevia
 
 				// validate email address
 				Regex IsEmail = new Regex( @"[a-z0-9!#\$%&'\*+/=?^_`{|}~-]+(?:\.[a-z0-9!#\$%&'\*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?" );
-				// The pattern is not anchored, so any part of the text that looks like an address
-				// passes. Without IgnoreCase, uppercase letters never match the character classes.
-				if( Regex.IsMatch( tbEmail.Text, IsEmail.ToString() ) == false )
+				// The whole text must be the address, in either case.
+				if( Regex.IsMatch( tbEmail.Text, "^" + IsEmail.ToString() + "$", RegexOptions.IgnoreCase ) == false )
 				{
 					MessageBox.Show( "Your email address is incorrect.", "Register failed" );
 					return;

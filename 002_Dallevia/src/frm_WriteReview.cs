@@ -254,7 +254,7 @@ namespace Dallevia
             catch (Exception ex)
             {
                 int a = ex.Message.Length;
-                MessageBox.Show(
+                MessageBox.Show(!(ex is InvalidRequestException) ? "Unable to send data.\nPlease try again." :
     "You must meet at least one of the two options:\n"
     + "1. Type in a review (min 5 chars long)\n"
     + "2. Place a rating by clicking stars", "Error submiting review");

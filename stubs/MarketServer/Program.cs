@@ -110,6 +110,8 @@ namespace MarketServer
         static Ads _Ads;
         static bool _Verbose;
 
+        public static bool Verbose { get { return _Verbose; } }
+
         static int Main(string[] args)
         {
             int port = 8765;
@@ -144,10 +146,14 @@ namespace MarketServer
             _Market = new Market(catalogue, marketVersion, marketLink);
             _Ads = new Ads(quattroAds);
 
-            // A wildcard prefix, so that requests for any host (proxy requests) are taken.
+            // The HttpListener takes the requests on an inner port, from the front door on the
+            // public one (Front.cs), which also answers https. A wildcard prefix, so that requests
+            // for any host (proxy requests) are taken.
+            int inner = Front.FreePort();
             HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://*:" + port + "/");
+            listener.Prefixes.Add("http://*:" + inner + "/");
             listener.Start();
+            Front.Start(port, inner, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.example.pfx"));
             Console.WriteLine("MarketServer listening on " + port);
             Console.Out.Flush();
 
@@ -161,9 +167,9 @@ namespace MarketServer
         static void Handle(HttpListenerContext context)
         {
             // Mono's HttpListener answers a POST with no Content-Length "411 Length Required" by
-            // itself and closes the connection, yet still hands the request on. The client's logout
-            // is such a POST (Mono's HttpWebRequest sends no Content-Length for an empty body): carry
-            // it out all the same (the token is revoked); there is no one left to answer.
+            // itself and closes the connection, yet still hands the request on: carry it out all the
+            // same; there is no one left to answer. (The front door, Front.cs, gives the client's
+            // logout, such a POST, "Content-Length: 0".)
             IPEndPoint remote = null;
             try { remote = context.Request.RemoteEndPoint; } catch { }
             bool answered = remote == null;

@@ -213,6 +213,37 @@ namespace Dallevia.Tests
                 Assert.Equal(ItemType.PrevPage, rows[0].Type);
                 Assert.Equal(2, rows.Count(r => r.Type == ItemType.Review));
                 Assert.Equal(2, Session.Current.AppReviews.Page);
+
+                Ui.Click(Find<Button>("btnWriteReview"));
+                WaitFor<frm_WriteReview>();
+                MainForm.ShowPrevious();
+                WaitFor<frm_AppReviews>();
+                Assert.Equal(ItemType.PrevPage, Lists.Items(Find<ReviewsList>("lbReviewsList")).Cast<ReviewsListItem>().First().Type);
+            });
+        }
+
+        [Fact]
+        public void A_review_that_cannot_be_sent_says_so_and_stays()
+        {
+            Ui.Run(() =>
+            {
+                OpenShowCase();
+                frm_WriteReview.LoadFrame("weather_now", "Weather Now", 4);
+                WaitFor<frm_WriteReview>();
+                Find<TextBox>("tbReview").Text = "Right about the rain.";
+                System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
+                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:1");
+                try
+                {
+                    Ui.Click(Find<Button>("btnSubmit"));
+                }
+                finally
+                {
+                    System.Net.WebRequest.DefaultWebProxy = proxy;
+                }
+
+                Assert.Equal(new[] { "Unable to send data.\nPlease try again." }, Ui.Messages);
+                Assert.IsType<frm_WriteReview>(Current);
             });
         }
 

@@ -55,11 +55,46 @@ namespace Dallevia.Tests
         }
 
         [Fact]
+        public void A_failed_download_keeps_the_file_downloaded_before()
+        {
+            Market.Start();
+            System.Type type = typeof(MainForm).Assembly.GetType("Dallevia.MobileControls.ApplicationDownloader");
+            object downloader = System.Activator.CreateInstance(type, true);
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "kept.cab");
+            System.IO.File.WriteAllText(file, "downloaded before");
+
+            type.GetMethod("Start", new[] { typeof(string), typeof(string) }).Invoke(downloader, new object[] { "http://mirror.example.net/missing", file });
+
+            Assert.True(Ui.Until(() => !(bool)Ui.Field(type, downloader, "_Downloading")), "the download ended");
+            Assert.Equal("downloaded before", System.IO.File.ReadAllText(file));
+            Assert.False(System.IO.File.Exists(file + "_"));
+        }
+
+        [Fact]
+        public void A_tap_sets_the_star_drawn_under_it()
+        {
+            Ui.Run(() =>
+            {
+                StarsPanel stars = new StarsPanel();
+                stars.ReadOnly = false;
+                stars.Bounds = new Rectangle(0, 0, 100, 12);
+
+                Ui.Call(stars, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 30, 6, 0));
+
+                Assert.Equal(3, stars.Stars);
+                stars.Dispose();
+            });
+        }
+
+        [Fact]
         public void Helpers_time_save_files_and_cut_text()
         {
             long start = Dallevia.Diagnostincs.Performance.HighPrecisionTimer.Start();
             System.Threading.Thread.Sleep(50);
             Assert.InRange(Dallevia.Diagnostincs.Performance.HighPrecisionTimer.Stop(start), 40e6, 5e9);
+            Dallevia.Diagnostincs.Performance.HighPrecisionTimer.Start();
+            System.Threading.Thread.Sleep(50);
+            Assert.InRange(Dallevia.Diagnostincs.Performance.HighPrecisionTimer.Stop(), 40e6, 5e9);
 
             string file = System.IO.Path.GetTempFileName();
             Assert.True(Dallevia.IO.File.SaveToFile("text", file));

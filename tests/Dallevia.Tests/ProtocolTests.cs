@@ -48,6 +48,24 @@ namespace Dallevia.Tests
             InvalidRequestException refused = Assert.Throws<InvalidRequestException>(() => User.Login("demo@example.com", "wrong"));
             Assert.Equal(ErrorCode.InvalidEmailOrPassword, refused.ErrorCode);
             Assert.False(Session.Current.IsValid);
+
+            System.Net.IWebProxy proxy = System.Net.WebRequest.DefaultWebProxy;
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:1");
+            try
+            {
+                Assert.Throws<System.Net.WebException>(() => User.Login("demo@example.com", "demo1234"));
+            }
+            finally
+            {
+                System.Net.WebRequest.DefaultWebProxy = proxy;
+            }
+        }
+
+        [Fact]
+        public void The_market_is_asked_over_https()
+        {
+            foreach (FieldInfo url in typeof(Dallevia.Communication.Constants.RequestURLs).GetFields())
+                Assert.StartsWith("https://", (string)url.GetValue(null));
         }
 
         [Fact]

@@ -47,6 +47,13 @@ namespace Dallevia.Tests
 
                 Ui.Call(password, "OnLostFocus", System.EventArgs.Empty);
                 Assert.False(InputPanel.Visible);
+
+                // Without a parent form the keyboard still shows and hides.
+                InputPanel.ParentForm = null;
+                InputPanel.Visible = true;
+                Assert.True(InputPanel.Visible);
+                InputPanel.Visible = false;
+                InputPanel.ParentForm = Form;
             });
         }
 

@@ -84,16 +84,15 @@ namespace Dallevia.Communication.Ads
                     this.WebService.Send(ImageUrl, true);
                     if (this.WebService.Result is byte[])
                     {
-                        using (MemoryStream ms = new MemoryStream(this.WebService.Result as byte[]))
+                        // The bitmap reads its stream for as long as it lives, so the stream stays open.
+                        MemoryStream ms = new MemoryStream(this.WebService.Result as byte[]);
+                        System.Drawing.Bitmap image = new System.Drawing.Bitmap(ms);
+                        if (image.Width < this.ActualWidth || image.Height < this.ActualHeight)
                         {
-                            System.Drawing.Bitmap image = new System.Drawing.Bitmap(ms);
-                            if (image.Width < this.ActualWidth || image.Height < this.ActualHeight)
-                            {
-                                image.Dispose();
-                                throw new ArgumentNullException("Response", "No ad available");
-                            }
-                            Response = image;
+                            image.Dispose();
+                            throw new ArgumentNullException("Response", "No ad available");
                         }
+                        Response = image;
                     }
                 }
                 else // Text Add

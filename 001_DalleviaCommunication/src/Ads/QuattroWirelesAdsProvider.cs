@@ -238,16 +238,15 @@ namespace Dallevia.Communication.Ads
                     WebService.Send(bannerUrl, true);
                     if (WebService.Result is byte[])
                     {
-                        using (MemoryStream result = new MemoryStream(WebService.Result as byte[]))
+                        // The bitmap reads its stream for as long as it lives, so the stream stays open.
+                        MemoryStream result = new MemoryStream(WebService.Result as byte[]);
+                        Bitmap bitmap = new Bitmap(result);
+                        if (bitmap.Width < ActualWidth || bitmap.Height < ActualHeight)
                         {
-                            Bitmap bitmap = new Bitmap(result);
-                            if (bitmap.Width < ActualWidth || bitmap.Height < ActualHeight)
-                            {
-                                bitmap.Dispose();
-                                throw new ArgumentNullException("Response", "No ad available");
-                            }
-                            Response = bitmap;
+                            bitmap.Dispose();
+                            throw new ArgumentNullException("Response", "No ad available");
                         }
+                        Response = bitmap;
                     }
                 }
                 else if (adType == "t")
@@ -276,7 +275,7 @@ namespace Dallevia.Communication.Ads
             {
                 string AdActionUrl;
                 object BannerObject;
-                if (GetAd(out AdActionUrl, out BannerObject))
+                if (GetAd(out AdActionUrl, out BannerObject) && BannerObject is Bitmap)
                 {
                     result = new ImageAdResult(AdActionUrl, BannerObject as Bitmap);
                 }

@@ -32,6 +32,7 @@ namespace Dallevia.Communication.Ads
       ActualWidth = 0;
       ActualHeight = 0;
       base.OnPrepareRequest( PUBLISHER_ID, ADSPACE_ID, DeviceIP, HttpUtility.UrlEncode( DeviceOEM ), DeviceUID, API_VERSION, adType, preferedWidth, preferedHeight, keywords );
+      keywords = preferedWidth = preferedHeight = "";
     }
 
 
@@ -91,10 +92,8 @@ namespace Dallevia.Communication.Ads
           WebService.Send( urlString, true );
           if ( WebService.Result is Byte[ ] )
           {
-            using ( MemoryStream outStream = new MemoryStream( WebService.Result as Byte[ ] ) )
-            {
-              Response = new Bitmap( outStream );
-            }
+            // The bitmap reads its stream for as long as it lives, so the stream stays open.
+            Response = new Bitmap( new MemoryStream( WebService.Result as Byte[ ] ) );
           }
         }
         else if ( adType == "TXT" )

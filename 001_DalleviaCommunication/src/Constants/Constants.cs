@@ -131,22 +131,22 @@ namespace Dallevia.Communication.Constants
 
   public class RequestURLs
   {
-    public const String Registration = "http://catalog.example/users/api/registration/";
-    public const String Login = "http://catalog.example/users/api/login/";
-    public const String LostPassword = "http://catalog.example/users/api/lostpassword/";
-    public const String EditUser = "http://catalog.example/users/api/edituser/";
-    public const String Logout = "http://catalog.example/users/api/logout/";
-    public const String ShowCase = "http://catalog.example/users/api/software/";
-    public const String ApplicationDetails = "http://catalog.example/users/api/software_details/";
-    public const String Categories = "http://catalog.example/users/api/categories/";
-    public const String ApplicationReviews = "http://catalog.example/users/api/software_reviews/";
-    public const String PostReview = "http://catalog.example/users/api/post_review/";
-    public const String MyApplications = "http://catalog.example/users/api/my_software/";
-    public const String Search = "http://catalog.example/users/api/search/";
-    public const String BrowseApplications = "http://catalog.example/users/api/software/";
-    public const String ApplicationImage = "http://catalog.example/users/api/image/";
-    public const String MarkAsInstalled = "http://catalog.example/users/api/install/";
-    public const String MarkAsUninstalled = "http://catalog.example/users/api/uninstall/";
+    public const String Registration = "https://catalog.example/users/api/registration/";
+    public const String Login = "https://catalog.example/users/api/login/";
+    public const String LostPassword = "https://catalog.example/users/api/lostpassword/";
+    public const String EditUser = "https://catalog.example/users/api/edituser/";
+    public const String Logout = "https://catalog.example/users/api/logout/";
+    public const String ShowCase = "https://catalog.example/users/api/software/";
+    public const String ApplicationDetails = "https://catalog.example/users/api/software_details/";
+    public const String Categories = "https://catalog.example/users/api/categories/";
+    public const String ApplicationReviews = "https://catalog.example/users/api/software_reviews/";
+    public const String PostReview = "https://catalog.example/users/api/post_review/";
+    public const String MyApplications = "https://catalog.example/users/api/my_software/";
+    public const String Search = "https://catalog.example/users/api/search/";
+    public const String BrowseApplications = "https://catalog.example/users/api/software/";
+    public const String ApplicationImage = "https://catalog.example/users/api/image/";
+    public const String MarkAsInstalled = "https://catalog.example/users/api/install/";
+    public const String MarkAsUninstalled = "https://catalog.example/users/api/uninstall/";
   }
 
 

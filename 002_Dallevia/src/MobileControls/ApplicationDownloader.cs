@@ -115,10 +115,12 @@ namespace Dallevia.MobileControls
                     throw new InvalidRequestException(ErrorCode.INVALID_DOWNLOAD_URL, String.Empty);
                 }
 
-                if (_Downloading)
-                    Stop();
+                // A worker that does not end in time is still downloading: no second one starts.
+                if (_Downloading && !Stop())
+                    return false;
 
                 // Begin downloading
+                _Canceled = false;
                 _Downloading = true;
                 _WorkerThread = new Thread(this.Run);
                 _WorkerThread.Start();
@@ -194,16 +196,16 @@ namespace Dallevia.MobileControls
         private void OnCanceled()
         {
             _Canceled = _Downloading = false;
-            if (File.Exists(_FileName))
-                File.Delete(_FileName);
+            if (File.Exists(TempFile))
+                File.Delete(TempFile);
             if (CanceledHandler != null)
                 CanceledHandler();
         }
         private void OnError(Exception Exception)
         {
             _Canceled = _Downloading = false;
-            if (File.Exists(_FileName))
-                File.Delete(_FileName);
+            if (File.Exists(TempFile))
+                File.Delete(TempFile);
             if (ErrorHandler != null)
                 ErrorHandler(Exception);
         }

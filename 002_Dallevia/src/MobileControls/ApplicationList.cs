@@ -117,6 +117,10 @@ namespace Dallevia.MobileControls
 
             Utils.DisposeObject(_ImageDownloader);
             Utils.DisposeObject(StarImage);
+            ItemFontSummary = null;
+            ItemFormat = null;
+            ItemFormatSummary = null;
+            Utils.DisposeObject(Font);
 
             base.ReleaseManagedResources();
         }
@@ -138,7 +142,7 @@ namespace Dallevia.MobileControls
             // The stars sit at the right edge, and the title width is reduced by the stars' width
             // so the two never overlap.
             _StarsRect.X = _ItemRect.Width - _StarsRect.Width - Utils.ScaleX(2);
-            _StarsRect.Height = Utils.ScaleX(12);
+            _StarsRect.Height = Utils.ScaleY(12);
 
             _TitleRect.X = _IconRect.Right + Utils.ScaleX(7);
             _TitleRect.Y = Utils.ScaleY(2);
@@ -204,6 +208,7 @@ namespace Dallevia.MobileControls
                             }
                         }
                         this.ControlsGraphics.FillRegion(brushBKG, IRmarked);
+                        IRmarked.Dispose();
                     }
 
                     // Draw content
@@ -388,10 +393,12 @@ namespace Dallevia.MobileControls
         /// <summary>
         /// Runs on its own thread. It waits one second, then fills at most the first two ad rows
         /// with image ads. Any exception is swallowed, so a failed ad load leaves the rows blank.
+        /// It reads the rows of the page it was started for, which a later Load leaves alone.
         /// </summary>
-        private void AdsAsyncThread()
+        private void AdsAsyncThread(object Rows)
         {
-            if (this._Items.Count == 0)
+            System.Collections.Generic.List<object> items = (System.Collections.Generic.List<object>)Rows;
+            if (items.Count == 0)
                 return;
 
             Thread.Sleep(1000);
@@ -401,9 +408,9 @@ namespace Dallevia.MobileControls
                 int cnt = 0;
                 int[] ads = new int[] { -1, -1 };
 
-                for (int i = 0; i < this._Items.Count; i++)
+                for (int i = 0; i < items.Count; i++)
                 {
-                    ApplicationListItem item = this._Items[i] as ApplicationListItem;
+                    ApplicationListItem item = items[i] as ApplicationListItem;
                     if (item != null && item.Type == ItemType.Ad)
                         ads[cnt++] = i;
                     // The ads array holds two slots, so the scan stops once two ad rows have been
@@ -421,7 +428,7 @@ namespace Dallevia.MobileControls
 
                         if (!_ImageAd1.IsEmpty)
                         {
-                            ApplicationListItem item = this._Items[ads[i]] as ApplicationListItem;
+                            ApplicationListItem item = items[ads[i]] as ApplicationListItem;
                             item.Title = _ImageAd1.ActionUrl;
                             item.DrawImage(_ImageAd1.Image);
                         }
@@ -435,7 +442,7 @@ namespace Dallevia.MobileControls
         private void LoadAdsAsync()
         {
             Thread thread = new Thread(AdsAsyncThread);
-            thread.Start();
+            thread.Start(new System.Collections.Generic.List<object>(this._Items));
         }
         #endregion Load data
 

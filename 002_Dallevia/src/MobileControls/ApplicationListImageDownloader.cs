@@ -62,7 +62,8 @@ namespace Dallevia.MobileControls
         /// </summary>
         public void AddToQueue(ApplicationListItem Item)
         {
-            this._Queue.Add(Item);
+            lock (_Lock)
+                this._Queue.Add(Item);
             Start();
         }
 
@@ -91,7 +92,8 @@ namespace Dallevia.MobileControls
         public bool Stop()
         {
             this.Enabled = false;
-            this._Queue.Clear();
+            lock (_Lock)
+                this._Queue.Clear();
 
             return true;
         }

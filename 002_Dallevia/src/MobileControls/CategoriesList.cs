@@ -86,6 +86,7 @@ namespace Dallevia.MobileControls
                     {
                         Region reg = new Region(r0);
                         ControlsGraphics.FillRegion(b, reg);
+                        reg.Dispose();
                     }
 
                     // The shadow is drawn first, offset by one pixel, and the offset is undone

@@ -461,6 +461,7 @@ namespace Dallevia.MobileControls
                 case "Install" :
                     Process p = Process.Start(_CabFile, null);
                     p.WaitForExit(60000);
+                    p.Dispose();
                     OnInstalled();
                     break;
                 case "Retry" :
@@ -477,6 +478,7 @@ namespace Dallevia.MobileControls
                 case "Uninstall" :
                     Process p1 = Process.Start("\\windows\\ctlpnl.exe", "cplmain.cpl,10");
                     p1.WaitForExit(60000);
+                    p1.Dispose();
                     OnUninstalled();
                     break;
                 default:

@@ -93,6 +93,7 @@ namespace Dallevia.MobileControls
 							_Image.Width, _Image.Height,
 							GraphicsUnit.Pixel,
 							attr);
+				attr.Dispose();
 			}
 
 			// Draw text

@@ -27,9 +27,8 @@ namespace Dallevia.MobileControls
 		}
 		public void Next( string Keywords )
 		{
-			// _loaded makes a second Next call do nothing while a fetch is running. Only a fetch
-			// that finishes without throwing clears it, so after an exception later Next calls do
-			// nothing.
+			// _loaded makes a second Next call do nothing while a fetch is running. The fetch clears
+			// it when it ends, also when it throws.
 			if( _loaded )
 				return;
 			_loaded = true;
@@ -61,7 +60,7 @@ namespace Dallevia.MobileControls
 					ShowAd();
 				_loaded = false;
 			}
-			catch {}
+			catch { _loaded = false; }
 		}
 		private void ShowAd()
 		{

@@ -135,6 +135,7 @@ namespace Dallevia.MobileControls
                     {
                         Region reg = new Region(itemRect);
                         base.ControlsGraphics.FillRegion(brush, reg);
+                        reg.Dispose();
                     }
 
                     switch (rlItem.Type)

@@ -70,9 +70,9 @@ namespace Dallevia.MobileControls
             if (!ReadOnly)
             {
                 Rectangle Rect = new Rectangle(e.X, e.Y, 1, 1);
-                // Hit testing splits the width into five equal slices; with Width 100 a tap at X
-                // 45 lands in slice 3 and sets three stars.
-                int StarWidth = Width / 5;
+                // Hit testing takes the stars as DrawStars lays them out: squares as wide as the
+                // panel is high, side by side from the left.
+                int StarWidth = Height;
                 for (int i = 1; i <= 5; i++)
                 {
                     Rectangle R = new Rectangle(StarWidth * (i - 1), 0, StarWidth, Height);

@@ -16,13 +16,7 @@ namespace Dallevia.MobileControls
 
         void LoadAd()
         {
-            // The ad is fetched on a background thread but the call is marshalled onto the UI
-            // thread, so the fetch runs there.
-            if (this.InvokeRequired)
-            {
-                this.Invoke(new CustomEventHandler(LoadAd));
-                return;
-            }
+            // The ad is fetched on the background thread that InitializeControls starts.
             try
             {
                 // Fetch errors are ignored and leave the previous ad in place, so the banner stays

@@ -100,6 +100,7 @@ namespace Dallevia.IO
             public IntPtr dwExtensionID3;
         }
 
+        [StructLayout(LayoutKind.Sequential)]
         private class LINEGENERALINFO
         {
             public int dwManufacturerOffset;

@@ -76,7 +76,7 @@ namespace Dallevia.MobileControls
 
         public static void HideSIPButton()
         {
-            IntPtr hWndFoco = WinApi.GetCapture();
+            IntPtr hWndFoco = WinApi.GetForegroundWindow();
             WinApi.SHFullScreen(hWndFoco, WinApi.SHFS_HIDESIPBUTTON);
         }
 
@@ -99,6 +99,7 @@ namespace Dallevia.MobileControls
             pInfo.cbSize = Marshal.SizeOf(typeof(SIPINFO));
             WinApi.SipGetInfo(ref pInfo);
 
+            pInfo.rcSipRect.bottom += top - pInfo.rcSipRect.top;
             pInfo.rcSipRect.top = top;
 
             WinApi.SipSetInfo(ref pInfo);
@@ -124,19 +125,22 @@ namespace Dallevia.MobileControls
 
         private static void _SIP_Disposed(object sender, EventArgs e)
         {
-            _ParentFormMenu.Dispose();
+            if (_ParentFormMenu != null)
+                _ParentFormMenu.Dispose();
         }
 
         private static void _SIP_EnabledChanged(object sender, EventArgs e)
         {
             if (Instance.Enabled)
             {
-                ParentForm.Menu = _ParentFormMenu;
+                if (ParentForm != null)
+                    ParentForm.Menu = _ParentFormMenu;
                 ShowEx();
             }
             else
             {
-                ParentForm.Menu = null;
+                if (ParentForm != null)
+                    ParentForm.Menu = null;
                 HideEx();
             }
         }
@@ -183,12 +187,14 @@ namespace Dallevia.MobileControls
             {
                 if (Instance.Enabled)
                 {
-                    ParentForm.Menu = _ParentFormMenu;
+                    if (ParentForm != null)
+                        ParentForm.Menu = _ParentFormMenu;
                     ShowEx();
                 }
                 else
                 {
-                    ParentForm.Menu = null;
+                    if (ParentForm != null)
+                        ParentForm.Menu = null;
                     HideEx();
                 }
                 Instance.Enabled = value;

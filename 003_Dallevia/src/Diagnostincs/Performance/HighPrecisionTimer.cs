@@ -190,7 +190,7 @@ namespace Dallevia.Diagnostincs.Performance
         /// </summary>
         public static double Stop()
         {
-            return Stop(GetTicks());
+            return Stop(ticks);
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace Dallevia.Diagnostincs.Performance
         {
             if (!Enabled)
                 return 0;
-            lastTime = ((GetTicks() - startTime) * (double)multiplier) / frequency;
+            lastTime = ((GetTicks() - startTime) * (double)multiplier) / (IsSupported ? frequency : 1000);
             if (lastTime < 0)
                 lastTime = 0;
 
