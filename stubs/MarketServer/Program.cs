@@ -166,13 +166,8 @@ namespace MarketServer
 
         static void Handle(HttpListenerContext context)
         {
-            // Mono's HttpListener answers a POST with no Content-Length "411 Length Required" by
-            // itself and closes the connection, yet still hands the request on: carry it out all the
-            // same; there is no one left to answer. (The front door, Front.cs, gives the client's
-            // logout, such a POST, "Content-Length: 0".)
             IPEndPoint remote = null;
             try { remote = context.Request.RemoteEndPoint; } catch { }
-            bool answered = remote == null;
 
             Answer answer;
             try
@@ -188,13 +183,9 @@ namespace MarketServer
             }
             if (_Verbose)
             {
-                Console.Error.WriteLine("{0} {1} -> {2} ({3} bytes){4}", context.Request.HttpMethod, context.Request.RawUrl,
-                    answer.Status, answer.Body.Length, answered ? ", not sent: HttpListener answered 411" : "");
+                Console.Error.WriteLine("{0} {1} -> {2} ({3} bytes)", context.Request.HttpMethod, context.Request.RawUrl,
+                    answer.Status, answer.Body.Length);
                 if (answer.Status == 500) Console.Error.WriteLine(Encoding.UTF8.GetString(answer.Body));
-            }
-            if (answered)
-            {
-                return;
             }
             try
             {
